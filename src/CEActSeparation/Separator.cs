@@ -311,7 +311,7 @@ namespace CEActSeparation
                                                         else
                                                         {
                                                             separatedCollection.Write(newFile.FileName);
-                                                            toReturn.Add(new SeparationData(pageFrom - 1, currentSep.PageIndex - 1, newFile, settings.RemoveFirstPageSeparator) { SeparationValue = currentSep.Value, DocNoSeparator = isNewPart });
+                                                            toReturn.Add(new SeparationData(pageFrom - 1, currentIsSep.PageIndex - 1, newFile, settings.RemoveFirstPageSeparator) { SeparationValue = currentSep.Value, DocNoSeparator = isNewPart });
                                                         }
                                                         separatedCollection.Dispose();
                                                         separatedCollection = new MagickImageCollection();
@@ -567,7 +567,7 @@ namespace CEActSeparation
                                                             else
                                                             {
                                                                 separatedPdfDocument.Save(newFile.FileName);
-                                                                toReturn.Add(new SeparationData(pageFrom - 1, currentSep.PageIndex - 1, newFile, settings.RemoveFirstPageSeparator) { SeparationValue = currentSep.Value, DocNoSeparator = isNewPart });
+                                                                toReturn.Add(new SeparationData(pageFrom - 1, currentIsSep.PageIndex - 1, newFile, settings.RemoveFirstPageSeparator) { SeparationValue = currentSep.Value, DocNoSeparator = isNewPart });
                                                             }
                                                             separatedPdfDocument.Dispose();
                                                             separatedPdfDocument = new Document();
