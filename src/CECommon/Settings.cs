@@ -19,8 +19,7 @@ namespace CECommon.Settings
 
         public void LoadBaseToXml(XmlNode xn)
         {
-            string value = SettingsLoader.LoadString(xn, "ProjectId", true);
-            ProjectId = value == null ? Guid.Empty : Guid.Parse(value);
+            ProjectId = SettingsLoader.LoadGuid(xn, "ProjectId", true);
         }
 
         public abstract XmlElement SaveToXml(XmlDocument xml);
@@ -53,6 +52,12 @@ namespace CECommon.Settings
         {
             string value = LoadString(xn, name, optional);
             return value != null && bool.Parse(value);
+        }
+
+        public static Guid LoadGuid(XmlNode xn, string name, bool optional)
+        {
+            string value = LoadString(xn, name, optional);
+            return value == null ? Guid.Empty : Guid.Parse(value);
         }
 
         public static string LoadString(XmlNode xn, string name, bool optional)
@@ -122,8 +127,7 @@ namespace CECommon.Settings
         public override ActivityProcessType LoadFromXml(XmlNode xnMain, bool optional)
         {
             base.LoadFromXml(xnMain, optional);
-            string value = SettingsLoader.LoadString(xnMain, "LocatorId", optional);
-            LocatorId = value == null ? Guid.Empty : Guid.Parse(value);
+            LocatorId = SettingsLoader.LoadGuid(xnMain, "LocatorId", optional);
             return this;
         }
 

@@ -1,5 +1,3 @@
-using CEActExtraction.Settings;
-using CEActExtraction.Settings.ExtractionTypes;
 using CEActSeparation.Locators;
 using CEActSeparation.Settings;
 using CECommon;
@@ -45,9 +43,8 @@ namespace CEActSeparation.Tests
         public void ComplexSeparatesWhereAllConditionsMatch(string extension)
         {
             SeparationSettings settings = new SeparationSettings() { SeparationType = SeparationTypes.Complex };
-            ExtractionPattern conditions = (ExtractionPattern)((ExtractionPattern)((SeparationTypePattern)settings.SeparationTypeObject).Pattern).Patterns[0];
-            conditions.Patterns.Add(new LocatorPattern() { LocatorId = AddLocator("INV") });
-            conditions.Patterns.Add(new LocatorPattern() { LocatorId = AddLocator("\\d") });
+            SettingsTests.UseLocator(settings, AddLocator("INV"));
+            SettingsTests.UseLocator(settings, AddLocator("\\d"));
 
             Assert.Equal("1,2,3 4", Separate(extension, settings, "INV 1", "INV", "x 2", "INV 3"));
         }

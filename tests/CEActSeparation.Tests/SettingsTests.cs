@@ -16,7 +16,7 @@ namespace CEActSeparation.Tests
         }
 
         // the Locator type itself, or the condition that the Complex type's pattern gets
-        private static dynamic UseLocator(SeparationSettings settings, Guid locatorId)
+        public static dynamic UseLocator(SeparationSettings settings, Guid locatorId)
         {
             if (settings.SeparationTypeObject is SeparationTypeLocator locatorType)
             {

@@ -78,8 +78,7 @@ namespace CEActExtraction.Settings.ExtractionTypes
         public override ISettingsObject LoadFromXml(XmlNode xnMain, bool optional)
         {
             base.LoadFromXml(xnMain, optional);
-            string value = SettingsLoader.LoadString(xnMain, "LocatorId", optional);
-            LocatorId = value == null ? Guid.Empty : Guid.Parse(value);
+            LocatorId = SettingsLoader.LoadGuid(xnMain, "LocatorId", optional);
             return this;
         }
     }
