@@ -31,7 +31,7 @@ namespace CEActSeparation
             {
                 if (settings.SeparationType == SeparationTypes.Media)
                 {
-                    if (doc.Media.Count() > 1)
+                    if (doc.Media.Count > 1)
                     {
                         doc.SeparateMedia();
                     }

@@ -334,11 +334,11 @@ namespace CEActSeparation.Settings
             : base()
         {
             base.Pattern = new ExtractionPattern();
-            List<CEActExtraction.Settings.BasePattern> patterns1 = ((ExtractionPattern)((base.Pattern) as ExtractionPattern)).Patterns;
-            ExtractionPattern p1 = new ExtractionPattern();
-            p1.Id = Guid.NewGuid();
-            p1.MatchLogic = MatchLogic.AND;
-            patterns1.Add(p1);
+            List<BasePattern> patterns = ((ExtractionPattern)base.Pattern).Patterns;
+            ExtractionPattern andPattern = new ExtractionPattern();
+            andPattern.Id = Guid.NewGuid();
+            andPattern.MatchLogic = MatchLogic.AND;
+            patterns.Add(andPattern);
         }
     }
     #endregion Separate Doc
