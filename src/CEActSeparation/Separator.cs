@@ -144,7 +144,7 @@ namespace CEActSeparation
                     break;
                 case SeparationTypes.Complex:
                     {
-                        SeparationTypePattern tsettings = settings.SeparationTypeObject as SeparationTypePattern;
+                        SeparationTypePattern patternSettings = settings.SeparationTypeObject as SeparationTypePattern;
                         string tmpFile = srcFile + "_tmp.tif";
                         var ocrResults = new List<OcrResult>();
                         using (MagickImageCollection images = new MagickImageCollection())
@@ -168,7 +168,7 @@ namespace CEActSeparation
                                         doc.Children.Last().Media[0].OcrResults.Add(res);
                                     }
                                 }
-                                if (tsettings.Pattern.IsMatch(doc, true, progress, ct, settings.ProjectId, docProcess, true))
+                                if (patternSettings.Pattern.IsMatch(doc, true, progress, ct, settings.ProjectId, docProcess, true))
                                 {
                                     separators.Add(new Alternative() { PageIndex = i });
                                 }
@@ -400,7 +400,7 @@ namespace CEActSeparation
                     break;
                 case SeparationTypes.Complex:
                     {
-                        SeparationTypePattern tsettings = settings.SeparationTypeObject as SeparationTypePattern;
+                        SeparationTypePattern patternSettings = settings.SeparationTypeObject as SeparationTypePattern;
                         string tmpFile = srcFile.FileName + "_tmp.pdf";
                         var ocrResults = new List<OcrResult>();
                         using (Document pdfDocument = new Document(srcFile.FileName))
@@ -426,7 +426,7 @@ namespace CEActSeparation
                                             doc.Children.Last().Media[0].OcrResults.Add(res);
                                         }
                                     }
-                                    if (tsettings.Pattern.IsMatch(doc, true, progress, ct, settings.ProjectId, docProcess, true))
+                                    if (patternSettings.Pattern.IsMatch(doc, true, progress, ct, settings.ProjectId, docProcess, true))
                                     {
                                         separators.Add(new Alternative() { PageIndex = i - 1 });
                                     }
